@@ -1,0 +1,44 @@
+using System;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace BELTEDOR.Oppd30eInstallerUI
+{
+    public class InstallerUIBootstrapper : BootstrapperApplication
+    {
+        public Window installerMainWindow;
+        public IntPtr installerMainWindowHandle;
+        public static Dispatcher BootstrapperDispatcher { get; private set; }
+
+        protected override void Run()
+        {
+            Engine.Log(LogLevel.Verbose, "Running the custom WPF UI.");
+
+            BootstrapperDispatcher = Dispatcher.CurrentDispatcher;
+            Engine.Log(LogLevel.Verbose, "Creating a UI.");
+            var viewModel = new ViewModels.InstallerMainWindowViewModel(this);
+
+            Engine.Detect();
+
+            try
+            {
+                var window = new InstallerMainWindow(viewModel);
+                Engine.Log(LogLevel.Verbose, "Window show.");
+                window.Show();
+            }
+            catch (Exception ex)
+            {
+                Engine.Log(LogLevel.Verbose, ex.Message);
+                Engine.Quit(0);
+                return;
+            }
+
+            Engine.Log(LogLevel.Verbose, "Dispatcher Run.");
+            Dispatcher.Run();
+
+            Engine.Log(LogLevel.Verbose, "Exiting custom WPF UI.");
+            Engine.Quit(0);
+        }
+    }
+}
