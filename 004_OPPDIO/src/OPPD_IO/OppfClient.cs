@@ -44,6 +44,15 @@ namespace BELTEDOR.OPPD_IO
         public OppfInterface Interface { get; set; }
 
         /// <summary>
+        /// 通信で使用するローカルIPアドレス
+        /// </summary>
+        public IPAddress LocalIP
+        {
+            get { return this.UdpSocket.LocalIP; }
+            set { this.UdpSocket.LocalIP = value; }
+        }
+
+        /// <summary>
         /// OPPFと通信に使用するインターフェイス列挙型
         /// </summary>
         public enum OppfInterface
@@ -372,7 +381,7 @@ namespace BELTEDOR.OPPD_IO
             string command = "EVO";
             if (seq > 0)
             {
-                command.Replace('O', ToChar(seq + 1));
+                command = command.Replace('O', ToChar('1' + seq));
             }
 
             this.Communicate(remoteEP, command, lamp, false, value);
@@ -395,7 +404,7 @@ namespace BELTEDOR.OPPD_IO
             string command = "EVO";
             if (seq > 0)
             {
-                command.Replace('O', ToChar(seq + 1));
+                command = command.Replace('O', ToChar('1' + seq));
             }
 
             return this.Communicate(remoteEP, command, lamp);
@@ -415,7 +424,7 @@ namespace BELTEDOR.OPPD_IO
             string command = "STB";
             if (seq > 0)
             {
-                command.Replace('B', ToChar(seq + 1));
+                command = command.Replace('B', ToChar('1' + seq));
             }
 
             this.Communicate(remoteEP, command, lamp, false, value);
@@ -433,7 +442,7 @@ namespace BELTEDOR.OPPD_IO
             string command = "STB";
             if (seq > 0)
             {
-                command.Replace('B', ToChar(seq + 1));
+                command = command.Replace('B', ToChar('1' + seq));
             }
 
             return this.Communicate(remoteEP, command, lamp);

@@ -194,7 +194,7 @@ namespace BELTEDOR.OPPD_IO
         {
             if (!this.Port.IsOpen)
             {
-                this.Port.Open();
+                this.BeginCom();
             }
 
             int tryTimeoutCount = 0;

@@ -237,7 +237,7 @@ namespace BELTEDOR.OPPD_IO
             finally { this.TcpIp = restore; }
         }
 
-        public OppdResponse[] Backup(IPEndPoint[] remoteEPs, ushort[] indexes)
+        public OppdResponse[] Backup(IPEndPoint[] remoteEPs, ushort[] indexes, bool save = true)
         {
             var sendBuffer = new byte[indexes.Length * 2];
             for (int i = 0; i < indexes.Length; i++)
@@ -248,12 +248,12 @@ namespace BELTEDOR.OPPD_IO
                 sendBuffer[i * 2 + 1] = (byte)((index >> 8) & 0xff);
             }
 
-            var recv = this.Transceive(remoteEPs, (ushort)CommandFrame.BACG, sendBuffer);
+            var recv = this.Transceive(remoteEPs, save ? (ushort)CommandFrame.BACG : (ushort)CommandFrame.BACC, sendBuffer);
             this.CheckStatuses(recv);
             return recv;
         }
 
-        public OppdResponse[] Backup(IPEndPoint[] remoteEPs, ParamIndex[] indexes)
+        public OppdResponse[] Backup(IPEndPoint[] remoteEPs, ParamIndex[] indexes, bool save = true)
         {
             if (indexes == null || indexes.Length == 0)
                 indexes = OppdClass.GetAllIndex();
@@ -261,12 +261,12 @@ namespace BELTEDOR.OPPD_IO
             var buffer = new ushort[indexes.Length];
             for (int i = 0; i < buffer.Length; i++)
                 buffer[i] = (ushort)indexes[i];
-            return this.Backup(remoteEPs, buffer);
+            return this.Backup(remoteEPs, buffer, save);
         }
 
-        public OppdResponse Backup(IPEndPoint remoteEP, ParamIndex[] indexes)
+        public OppdResponse Backup(IPEndPoint remoteEP, ParamIndex[] indexes, bool save = true)
         {
-            var recv = this.Backup(new IPEndPoint[1] { remoteEP }, indexes);
+            var recv = this.Backup(new IPEndPoint[1] { remoteEP }, indexes, save);
             return recv[0];
         }
 
@@ -294,9 +294,9 @@ namespace BELTEDOR.OPPD_IO
             obj.UnpackFromBytes(recv.Data, 2);
         }
 
-        public void Backup(IPEndPoint remoteEP, ParamIndex[] indexes, OppdClass obj)
+        public void Backup(IPEndPoint remoteEP, ParamIndex[] indexes, OppdClass obj, bool save = true)
         {
-            var recv = this.Backup(remoteEP, indexes);
+            var recv = this.Backup(remoteEP, indexes, save);
             obj.UnpackFromBytes(recv.Data, 2);
         }
 
