@@ -3,6 +3,8 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Windows;
 using System.Windows.Threading;
 
+[assembly: BootstrapperApplication(typeof(BELTEDOR.Oppd30eInstallerUI.InstallerUIBootstrapper))]
+
 namespace BELTEDOR.Oppd30eInstallerUI
 {
     public class InstallerUIBootstrapper : BootstrapperApplication
@@ -26,6 +28,7 @@ namespace BELTEDOR.Oppd30eInstallerUI
                 var window = new InstallerMainWindow(viewModel);
                 Engine.Log(LogLevel.Verbose, "Window show.");
                 window.Show();
+                installerMainWindowHandle = new System.Windows.Interop.WindowInteropHelper(window).Handle;
             }
             catch (Exception ex)
             {
