@@ -9,7 +9,7 @@ using MahApps.Metro.Controls.Dialogs;
 /* FOR CUSTOM */
 using System.Deployment.Application;
 using System.Reflection;
-using OPPD_IO;
+using BELTEDOR.OPPD_IO;
 
 namespace BELTEDOR.Oppd30eUtility
 {
@@ -35,6 +35,9 @@ namespace BELTEDOR.Oppd30eUtility
             mainDataContext.SetLcVM(this.lightControl.DataContext);
             mainDataContext.SetMonVM(this.monitorControl.DataContext);
             this.monitorFlyoutControl.DataContext = mainDataContext.MonVM;
+            this.Loaded += (s, e) => mainDataContext.LoadedCommand.Execute(null);
+            this.Closing += (s, e) => mainDataContext.ClosingCommand.Execute(null);
+            this.mainTab.SelectionChanged += (s, e) => mainDataContext.TabSelectionChangedCommand.Execute(null);
 
             //Light Controlに親Windowオブジェクトのポインタを渡す(MessageBox.Showで必要)
             lightControl.ParentWindow = this;
