@@ -51,6 +51,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             SeqResetCommand = new RelayCommand(SeqResetCommandExec, CanClientExec);
             GetSeriesCommand = new RelayCommand(GetSeriesCommandExec);
             OpenCommand = new RelayCommand(OpenCommandExec);
+            SeqWindowCommand = new RelayCommand(MakeNewSeqWindow);
             SeqTestL1Command = new RelayCommand(SeqTestL1CommandExec);
             SeqTestL2Command = new RelayCommand(SeqTestL2CommandExec);
 
@@ -291,6 +292,11 @@ AggregateException;
             SeqWindow.Show();
         }
 
+        /// <summary>
+        /// シーケンス表示ボタンのコマンド
+        /// </summary>
+        public RelayCommand SeqWindowCommand{ get; private set; }
+
         void SeqWindow_Closed(object sender, EventArgs e)
         {
             SeqWindow = null;
@@ -496,6 +502,7 @@ AggregateException;
             set{
                 _NewIpAddress = value;
                 RaisePropertyChanged(() => NewIpAddress);
+                RaisePropertyChanged(() => NewIpAddressBrush);
                 RaisePropertyChanged(() => EditedVisibility);
             }
         }
@@ -3065,6 +3072,8 @@ AggregateException;
                     SeqTestNo[1] = 1;
                     SeqTestActivate[0] = false;
                     SeqTestActivate[1] = false;
+                    testObj = (OppdClass)Current.Clone();
+                    testIPE = new IPEndPoint(IPAddress.Parse(SelectedIpAddress), OppdUdpClient.OPPDPORT);
                     ReadSeqTest();
                     CanBackupCommandExec = false;
                     CanRestoreCommandExec = false;
