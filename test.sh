@@ -14,4 +14,4 @@ if [ ${#need[@]} -gt 0 ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y "${need[@]}"
 fi
 dotnet build OppdSuite.slnx
-./netns.sh dotnet test 004_OPPDIO/tests/OPPD_IO.Tests.csproj --no-build
+./netns.sh dotnet test OppdSuite.slnx --no-build
