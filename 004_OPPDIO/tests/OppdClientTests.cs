@@ -142,7 +142,8 @@ namespace BELTEDOR.OPPD_IO.Tests
                 Assert.Equal("Line-3 cam #2", client.GetHostName(Device));
 
                 Assert.False(OppdClient.IsAllowText("照明1"));
-                Assert.Throws<Exception>(() => client.SetHostName(Device, "照明1"));
+                var ex = Assert.Throws<Exception>(() => client.SetHostName(Device, "照明1"));
+                Assert.Contains("ホスト", ex.Message);
                 Assert.Equal("Line-3 cam #2", client.GetHostName(Device));
             }
         }
