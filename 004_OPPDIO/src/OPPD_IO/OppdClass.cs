@@ -221,8 +221,7 @@ namespace BELTEDOR.OPPD_IO
             }
 
             OppdLampClass lamp;
-            int field = this.GetLampField(index, out lamp);
-            switch (field)
+            switch (this.GetLampField(index, out lamp))
             {
                 case 0: return lamp.Polarity ? 1 : 0;
                 case 1: return (int)lamp.WidthUnit;
