@@ -295,12 +295,16 @@ namespace BELTEDOR.OPPD_IO
             var value = (int)index;
             lamp = null;
             if (value >= Lamp1Base && value < Lamp1Base + LampFields)
+            {
                 lamp = this.Lamp[0];
-            else if (value >= Lamp2Base && value < Lamp2Base + LampFields)
+                return value - Lamp1Base;
+            }
+            if (value >= Lamp2Base && value < Lamp2Base + LampFields)
+            {
                 lamp = this.Lamp[1];
-            else
-                return -1;
-            return value - (lamp == this.Lamp[0] ? Lamp1Base : Lamp2Base);
+                return value - Lamp2Base;
+            }
+            return -1;
         }
         #endregion
     }
