@@ -1,7 +1,9 @@
 // Stand-in for NetFwTypeLib, the interop assembly of Windows' firewall type library (FirewallAPI.dll),
-// which can't be had here. Only the interfaces and enums that OPPD_IO's FirewallEdit.cs calls; the objects
-// themselves come from COM (HNetCfg.FwPolicy2, HNetCfg.FWRule), which exists on Windows only.
+// which can't be had here: declarations of the members that OPPD_IO's FirewallEdit.cs calls on Windows'
+// firewall interfaces (IDispatch, so calls go by member name). The objects come from COM on Windows
+// (HNetCfg.FwPolicy2, HNetCfg.FWRule), which exists on Windows only.
 using System.Collections;
+using System.Runtime.InteropServices;
 
 namespace NetFwTypeLib
 {
@@ -24,6 +26,7 @@ namespace NetFwTypeLib
         NET_FW_ACTION_ALLOW = 1
     }
 
+    [ComImport, Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRule
     {
         string Name { get; set; }
@@ -36,11 +39,13 @@ namespace NetFwTypeLib
         NET_FW_ACTION_ Action { get; set; }
     }
 
+    [ComImport, Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRules : IEnumerable
     {
         void Add(INetFwRule rule);
     }
 
+    [ComImport, Guid("98325047-C671-4174-8D81-DEFCD3F03186"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwPolicy2
     {
         INetFwRules Rules { get; }
