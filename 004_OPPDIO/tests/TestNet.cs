@@ -4,6 +4,11 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using BELTEDOR.OPPD_IO;
+using Xunit;
+
+// The network tests run one at a time: side by side with the OPPF tests (whose responders and serial
+// reads block pool threads), the first TCP connect under Mono missed its 300 ms timeout on two cores.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BELTEDOR.OPPD_IO.Tests
 {
