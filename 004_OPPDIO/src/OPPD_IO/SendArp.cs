@@ -196,8 +196,16 @@ namespace BELTEDOR.OPPD_IO
             {
                 foreach (var addrs in GetLocalIpAddress())
                 {
+                    // 対象と同じネットワークに属するローカルIPアドレスからARPを送信
+                    var mask = this.GetIPv4ToUInt(GetSubnetMask(addrs));
+                    if ((this.GetIPv4ToUInt(addrs) & mask) != (this.GetIPv4ToUInt(this.PinggedList[i].GetIpAddress()) & mask))
+                    {
+                        continue;
+                    }
+
                     this.PinggedList[i].MacAddress = GetDestinationMacAddress(this.PinggedList[i].GetIpAddress(), addrs);
                     this.PinggedList[i].IsConnected = true;
+                    break;
                 }
             }
         }
@@ -263,7 +271,7 @@ namespace BELTEDOR.OPPD_IO
             byte[] buffer = Encoding.ASCII.GetBytes(data);
 
             int timeout = 10;
-            pingSender.SendAsync(IP, timeout, buffer, options, new object());
+            pingSender.SendAsync(IP, timeout, buffer, options, this.countdownEvent);
         }
 
         /// <summary>
@@ -290,13 +298,14 @@ namespace BELTEDOR.OPPD_IO
                 else
                 {
                     PingReply reply = e.Reply;
-                    if (reply.Status == IPStatus.Success)
+                    if (reply.Status == IPStatus.Success && e.UserState == this.countdownEvent)
                     {
                         this.PinggedList.Add(new OppdClass(reply.Address, null, false));
                     }
                 }
 
-                this.countdownEvent.Signal();
+                // 送信した時点のカウンタに通知（後から届いた応答が次回のカウンタを減らさないように）
+                ((CountdownEvent)e.UserState).Signal();
             }
         }
 
