@@ -11,6 +11,7 @@ namespace BELTEDOR.Oppd30eInstallerUI
     {
         public Window installerMainWindow;
         public IntPtr installerMainWindowHandle;
+        private int applyStatus;
         public static Dispatcher BootstrapperDispatcher { get; private set; }
 
         protected override void Run()
@@ -18,6 +19,9 @@ namespace BELTEDOR.Oppd30eInstallerUI
             Engine.Log(LogLevel.Verbose, "Running the custom WPF UI.");
 
             BootstrapperDispatcher = Dispatcher.CurrentDispatcher;
+
+            // 適用結果を終了コードとして返す（画面を閉じる前に受け取るため、ビューモデルより先に登録）
+            ApplyComplete += (_, ea) => applyStatus = ea.Status;
             Engine.Log(LogLevel.Verbose, "Creating a UI.");
             var viewModel = new ViewModels.InstallerMainWindowViewModel(this);
 
@@ -41,7 +45,7 @@ namespace BELTEDOR.Oppd30eInstallerUI
             Dispatcher.Run();
 
             Engine.Log(LogLevel.Verbose, "Exiting custom WPF UI.");
-            Engine.Quit(0);
+            Engine.Quit(applyStatus);
         }
     }
 }
