@@ -3373,38 +3373,52 @@ AggregateException;
         private IPEndPoint testIPE;
         private async void ReadSeqTest()
         {
-            await Task.Run(() =>
+            try
             {
-                var indexes = new ParamIndex[]
-                {
-                    ParamIndex.ランプ1入力3以降の取扱い,
-                    ParamIndex.ランプ1Sel保持条件,
-                    ParamIndex.ランプ1の要素数,
-                    ParamIndex.ランプ1ポラリティ,
-                    ParamIndex.ランプ1Sel3ポラリティ反転,
-                    ParamIndex.ランプ2入力3以降の取扱い,
-                    ParamIndex.ランプ2Sel保持条件,
-                    ParamIndex.ランプ2ポラリティ,
-                    ParamIndex.ランプ2Sel3ポラリティ反転,
-                    ParamIndex.Software_Version,
-                    ParamIndex.Software_SubVersion
-                };
-                Client.Backup(testIPE, indexes, testObj, false);
-            });
-        }
-        private async void FinSeqTest()
-        {
-            await Task.Run(() =>
+                await Task.Run(() =>
                 {
                     var indexes = new ParamIndex[]
                     {
+                        ParamIndex.ランプ1入力3以降の取扱い,
+                        ParamIndex.ランプ1Sel保持条件,
+                        ParamIndex.ランプ1の要素数,
                         ParamIndex.ランプ1ポラリティ,
-                        ParamIndex.ランプ2ポラリティ
+                        ParamIndex.ランプ1Sel3ポラリティ反転,
+                        ParamIndex.ランプ2入力3以降の取扱い,
+                        ParamIndex.ランプ2Sel保持条件,
+                        ParamIndex.ランプ2ポラリティ,
+                        ParamIndex.ランプ2Sel3ポラリティ反転,
+                        ParamIndex.Software_Version,
+                        ParamIndex.Software_SubVersion
                     };
-                    Client.Restore(testIPE, indexes, testObj, false);
-                    Client.Restore(testIPE, ParamIndex.指令入力制御, (ushort)1, false);
-                }
-                );
+                    Client.Backup(testIPE, indexes, testObj, false);
+                });
+            }
+            catch (Exception ex)
+            {
+                MessengerInstance.Send<NotificationMessage>(new NotificationMessage(this, ex, GetExceptionMessage(ex)));
+            }
+        }
+        private async void FinSeqTest()
+        {
+            try
+            {
+                await Task.Run(() =>
+                    {
+                        var indexes = new ParamIndex[]
+                        {
+                            ParamIndex.ランプ1ポラリティ,
+                            ParamIndex.ランプ2ポラリティ
+                        };
+                        Client.Restore(testIPE, indexes, testObj, false);
+                        Client.Restore(testIPE, ParamIndex.指令入力制御, (ushort)1, false);
+                    }
+                    );
+            }
+            catch (Exception ex)
+            {
+                MessengerInstance.Send<NotificationMessage>(new NotificationMessage(this, ex, GetExceptionMessage(ex)));
+            }
         }
 
         private int[] SeqTestNo = new int[2];

@@ -147,7 +147,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                 {
                     var serializer = new XmlSerializer(typeof(List<OppdClass>));
                     AllAddresses = (List<OppdClass>)serializer.Deserialize(stream);
-                    Addresses = AllAddresses.ToList();
+                    Addresses = AllAddresses?.ToList();
                 }
             }
             else
@@ -256,7 +256,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                 pi.UseShellExecute = true;
                 pi.FileName = firewallPath;
                 pi.Verb = "runas";
-                pi.Arguments = $"{exeName} {installPath}";
+                pi.Arguments = $"\"{exeName}\" \"{installPath}\"";
                 pi.ErrorDialog = false;
                 try
                 {
@@ -365,6 +365,11 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             dlg.FileName = "parameters.xml";
             if (dlg.ShowDialog() == true)
             {
+                // 検索結果も保存する（終了時と同じく、MACアドレスが同じものは置き換え、ほかは追加）
+                if (Addresses != null)
+                {
+                    AllAddresses = (AllAddresses ?? new List<OppdClass>()).Select(m => Addresses.Find(a => a.MacAddress == m.MacAddress) ?? m).Union(Addresses).ToList();
+                }
                 WriteConfigList(dlg.FileName);
             }
         }

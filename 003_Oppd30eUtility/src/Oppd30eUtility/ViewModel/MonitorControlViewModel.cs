@@ -250,19 +250,20 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     var status = await Task.Run(() =>
                     {
                         var get_status = Client.GetStatus(new IPEndPoint(Current.GetIpAddress(), OppdUdpClient.OPPDPORT));
-                        RefreshPlot(get_status);
                         return get_status;
                     });   
+                    // グラフ・CSV用リスト・ログはUIスレッドで更新する
+                    RefreshPlot(status);
                     plotBusy = false;
                 }
             }
             catch (Exception ex)
             {
+                plotBusy = false;
                 if (monitorTimer.IsEnabled)
                 {
                     monitorTimer.Stop();
                     IsMonitoring = false;
-                    plotBusy = false;
                     var error_message = string.Empty;
                     if (ex is AggregateException)
                     {

@@ -28,7 +28,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
 
         void vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            base.PropertyChangedHandler(this, e);
+            base.PropertyChangedHandler?.Invoke(this, e);
             switch (e.PropertyName)
             {
                 case "Light1Polarity":
@@ -38,6 +38,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light1Select":
                     {
+                        RaisePropertyChanged(() => Light1SelectBrush);
                         RaisePropertyChanged(() => Light1Trigger1Waveform1Brush);
                         RaisePropertyChanged(() => Light1Trigger2Waveform1Brush);
                         RaisePropertyChanged(() => Light1Waveform1Trigger);
@@ -45,6 +46,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light1Select2":
                     {
+                        RaisePropertyChanged(() => Light1Select2Brush);
                         RaisePropertyChanged(() => Light1Trigger1Waveform2Brush);
                         RaisePropertyChanged(() => Light1Trigger2Waveform2Brush);
                         RaisePropertyChanged(() => Light1Waveform2Trigger);
@@ -52,6 +54,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light1Select3":
                     {
+                        RaisePropertyChanged(() => Light1Select3Brush);
                         RaisePropertyChanged(() => Light1Trigger1Waveform3Brush);
                         RaisePropertyChanged(() => Light1Trigger2Waveform3Brush);
                         RaisePropertyChanged(() => Light1Waveform3Trigger);
@@ -59,6 +62,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light1Select4":
                     {
+                        RaisePropertyChanged(() => Light1Select4Brush);
                         RaisePropertyChanged(() => Light1Trigger1Waveform4Brush);
                         RaisePropertyChanged(() => Light1Trigger2Waveform4Brush);
                         RaisePropertyChanged(() => Light1Waveform4Trigger);
@@ -84,6 +88,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light2Select":
                     {
+                        RaisePropertyChanged(() => Light2SelectBrush);
                         RaisePropertyChanged(() => Light2Trigger1Waveform1Brush);
                         RaisePropertyChanged(() => Light2Trigger2Waveform1Brush);
                         RaisePropertyChanged(() => Light2Waveform1Trigger);
@@ -91,6 +96,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light2Select2":
                     {
+                        RaisePropertyChanged(() => Light2Select2Brush);
                         RaisePropertyChanged(() => Light2Trigger1Waveform2Brush);
                         RaisePropertyChanged(() => Light2Trigger2Waveform2Brush);
                         RaisePropertyChanged(() => Light2Waveform2Trigger);
@@ -98,6 +104,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light2Select3":
                     {
+                        RaisePropertyChanged(() => Light2Select3Brush);
                         RaisePropertyChanged(() => Light2Trigger1Waveform3Brush);
                         RaisePropertyChanged(() => Light2Trigger2Waveform3Brush);
                         RaisePropertyChanged(() => Light2Waveform3Trigger);
@@ -105,6 +112,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     }
                 case "Light2Select4":
                     {
+                        RaisePropertyChanged(() => Light2Select4Brush);
                         RaisePropertyChanged(() => Light2Trigger1Waveform4Brush);
                         RaisePropertyChanged(() => Light2Trigger2Waveform4Brush);
                         RaisePropertyChanged(() => Light2Waveform4Trigger);
@@ -157,6 +165,8 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                 RaisePropertyChanged(() => Light2Width2);
                 RaisePropertyChanged(() => Light2Width3);
                 RaisePropertyChanged(() => Light2Width4);
+                // 極性・選択・トリガー・波形の表示も新しい機器の値にする
+                RaisePropertyChanged(string.Empty);
             }
         }
 
