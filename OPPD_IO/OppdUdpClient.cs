@@ -177,7 +177,7 @@ namespace BELTEDOR.OPPD_IO
             try
             {
 
-                byte[] b = phy.GetAddressBytes();
+                byte[] localMac = phy.GetAddressBytes();
                 byte[] localByte = localIP.GetAddressBytes();
                 byte[] sndBuf = new byte[] {
                     0x54, 0x00, 0x00, 0x00, 0x00, 0x00,
@@ -186,11 +186,11 @@ namespace BELTEDOR.OPPD_IO
                     0x00, 0x04, 0x00, 0x00, 0x00, 0x00
                 };
                 //orgID
-                int j = b.Length - 1;
+                int j = localMac.Length - 1;
                 int k = 0x13;
                 while (j >= 0)
                 {
-                    sndBuf[k] = b[j];
+                    sndBuf[k] = localMac[j];
                     j--;
                     k++;
                 }
@@ -216,74 +216,72 @@ namespace BELTEDOR.OPPD_IO
                 });
                 t.Wait();
 
-                var des = new byte[] {
+                var header = new byte[] {
                                                  0xD4, 0x00, 0x00, 0x00, 0x00, 0x00,
                                                  0x00, 0xFF, 0xFF, 0x03, 0x00
                                              };
                 foreach (var p in t.Result)
                 {
                     byte[] rcvBuf = p.Buffer;
-                    if (rcvBuf.Length < des.Length + 2)
+                    if (rcvBuf.Length < header.Length + 2)
                         continue;
 
-                    var detect = false;
-                    for (int i = 0; i < des.Length; i++)
+                    var mismatch = false;
+                    for (int i = 0; i < header.Length; i++)
                     {
-                        if (rcvBuf[i] != des[i])
+                        if (rcvBuf[i] != header[i])
                         {
-                            detect = true;
+                            mismatch = true;
                             break;
                         }
                     }
 
-                    if (detect)
+                    if (mismatch)
                         continue;
 
-                    var length = GetShortFromByte(rcvBuf, des.Length)
-                        + des.Length + 2;
+                    var length = GetShortFromByte(rcvBuf, header.Length)
+                        + header.Length + 2;
                     if (length != rcvBuf.Length)
                         continue;
 
-                    int ofst = des.Length + 4, i2;
+                    int ofst = header.Length + 4;
                     int pos = ofst;
-                    for (i2 = b.Length - 1; i2 >= 0; i2--)
+                    for (int i = localMac.Length - 1; i >= 0; i--)
                     {
-                        if (rcvBuf[pos] != b[i2])
+                        if (rcvBuf[pos] != localMac[i])
                         {
-                            detect = true;
+                            mismatch = true;
                             break;
                         }
                         pos++;
                     }
-                    if (detect)
+                    if (mismatch)
                         continue;
 
                     ofst += 6;
 
                     if (rcvBuf[ofst++] != 4) //attr[length0000000]
                         continue;
-                    int i5;
                     pos = ofst;
-                    for (i5 = localByte.Length - 1; i5 >= 0; i5--)
+                    for (int i = localByte.Length - 1; i >= 0; i--)
                     {
-                        if (rcvBuf[pos] != localByte[i5])
+                        if (rcvBuf[pos] != localByte[i])
                         {
-                            detect = true;
+                            mismatch = true;
                             break;
                         }
                         pos++;
                     }
-                    if (detect)
+                    if (mismatch)
                         continue;
 
                     ofst += 4;
 
-                    var recvBuf = new byte[6];
-                    int i3;
+                    var devMac = new byte[6];
                     pos = ofst;
-                    for (i3 = recvBuf.Length - 1; i3 >= 0; i3--)
+                    for (int i = devMac.Length - 1; i >= 0; i--)
                     {
-                        recvBuf[i3] = rcvBuf[pos];
+                        devMac[i] = rcvBuf[pos];
                         pos++;
                     }
                     ofst += 6;
@@ -291,11 +289,10 @@ namespace BELTEDOR.OPPD_IO
                         continue;
 
                     var devLocalByte = new byte[4];
-                    int i4;
                     pos = ofst;
-                    for (i4 = devLocalByte.Length - 1; i4 >= 0; i4--)
+                    for (int i = devLocalByte.Length - 1; i >= 0; i--)
                     {
-                        devLocalByte[i4] = rcvBuf[pos];
+                        devLocalByte[i] = rcvBuf[pos];
                         pos++;
                     }
 
@@ -303,18 +300,18 @@ namespace BELTEDOR.OPPD_IO
 
                     var netmask = new byte[4];
                     pos = ofst;
-                    for (i3 = netmask.Length - 1; i3 >= 0; i3--)
+                    for (int i = netmask.Length - 1; i >= 0; i--)
                     {
-                        netmask[i3] = rcvBuf[pos];
+                        netmask[i] = rcvBuf[pos];
                         pos++;
                     }
                     ofst += 4;
 
                     var gateway = new byte[4];
                     pos = ofst;
-                    for (i3 = gateway.Length - 1; i3 >= 0; i3--)
+                    for (int i = gateway.Length - 1; i >= 0; i--)
                     {
-                        gateway[i3] = rcvBuf[pos];
+                        gateway[i] = rcvBuf[pos];
                         pos++;
                     }
 
@@ -322,7 +319,7 @@ namespace BELTEDOR.OPPD_IO
 
                     var devOppd = new OppdClass(
                         new IPAddress(devLocalByte),
-                        new PhysicalAddress(recvBuf), true);
+                        new PhysicalAddress(devMac), true);
                     devOppd.NetMask = new IPAddress(netmask).ToString();
                     devOppd.GateWay = new IPAddress(gateway).ToString();
 
