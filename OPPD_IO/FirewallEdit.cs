@@ -9,9 +9,8 @@ namespace BELTEDOR.OPPD_IO
         {
             Type netFwPolicy2 = Type.GetTypeFromProgID("HNetCfg.FwPolicy2");
             INetFwPolicy2 netFwPolicy = (INetFwPolicy2)Activator.CreateInstance(netFwPolicy2);
-            INetFwRules fwRules = netFwPolicy.Rules;
-            Type netFwRue = Type.GetTypeFromProgID("HNetCfg.FWRule");
-            INetFwRule netFwRule = (INetFwRule)Activator.CreateInstance(netFwRue);
+            Type netFwRuleType = Type.GetTypeFromProgID("HNetCfg.FWRule");
+            INetFwRule netFwRule = (INetFwRule)Activator.CreateInstance(netFwRuleType);
             int profile = netFwPolicy.CurrentProfileTypes;
 
             netFwRule.Name = name;

@@ -150,7 +150,6 @@ namespace BELTEDOR.OPPD_IO
             var rhc = (ushort)((recvBuffer[2]) | (recvBuffer[3] << 8));
 
             // check subheader
-            var subheader = (ushort)((recvBuffer[0]) | (recvBuffer[1] << 8));
             if (recvBuffer[0] != 0x00 || recvBuffer[1] != 0x41)
             {
                 message = string.Format(BELTEDOR.OPPD_IO.Properties.Resources.SubHeaderException, recvBuffer[0].ToString("X2"), recvBuffer[1].ToString("X2"));
@@ -429,13 +428,13 @@ namespace BELTEDOR.OPPD_IO
         }
         public OppdStatus GetStatus(IPEndPoint remoteEP)
         {
-            var stars = this.GetStatus(new IPEndPoint[1] { remoteEP });
-            return stars[0];
+            var statuses = this.GetStatus(new IPEndPoint[1] { remoteEP });
+            return statuses[0];
         }
 
         public Dictionary<IPEndPoint, string> GetHostName(IPEndPoint[] remoteEPs)
         {
-            var recvs = this.Transceive(remoteEPs, (ushort)0x4800, null);
+            var recvs = this.Transceive(remoteEPs, 0x4800, null);
             this.CheckStatuses(recvs);
 
             var dict = new Dictionary<IPEndPoint, string>();
@@ -463,7 +462,7 @@ namespace BELTEDOR.OPPD_IO
                 throw new Exception(BELTEDOR.OPPD_IO.Properties.Resources.BadHostName);
 
             var buffer = Encoding.ASCII.GetBytes(name);
-            var recv = this.Transceive(remoteEP, (ushort)0x4801, buffer);
+            var recv = this.Transceive(remoteEP, 0x4801, buffer);
 
             var status = this.CheckStatus(recv.Data);
             if (status != 0)

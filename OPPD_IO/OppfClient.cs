@@ -115,8 +115,7 @@ namespace BELTEDOR.OPPD_IO
                 throw new ArgumentException("value is 0");
             }
 
-            var byteArray = Encoding.ASCII.GetBytes(value);
-            return byteArray;
+            return Encoding.ASCII.GetBytes(value);
         }
 
         /// <summary>
@@ -131,8 +130,7 @@ namespace BELTEDOR.OPPD_IO
                 return string.Empty;
             }
 
-            var result = Encoding.ASCII.GetString(value);
-            return result;
+            return Encoding.ASCII.GetString(value);
         }
 
         /// <summary>
@@ -463,8 +461,7 @@ namespace BELTEDOR.OPPD_IO
         /// <param name="lamp">送信先</param>
         public TimeUnit GetStrobeUnit(IPEndPoint remoteEP, int lamp)
         {
-            var value = this.Communicate(remoteEP, "STU", lamp);
-            return (TimeUnit)(short)value;
+            return (TimeUnit)this.Communicate(remoteEP, "STU", lamp);
         }
 
         /// <summary>
@@ -518,7 +515,7 @@ namespace BELTEDOR.OPPD_IO
         /// </summary>
         /// <param name="remoteEP">デバイスのEndpoint</param>
         /// <param name="lamp">送信先</param>
-        public TimeUnit GetDelayUnit(IPEndPoint remoteEP, int lamp) => (TimeUnit)(short)this.Communicate(remoteEP, "DLU", lamp);
+        public TimeUnit GetDelayUnit(IPEndPoint remoteEP, int lamp) => (TimeUnit)this.Communicate(remoteEP, "DLU", lamp);
 
         /// <summary>
         /// Triggerフィルタ設定
@@ -533,7 +530,7 @@ namespace BELTEDOR.OPPD_IO
         /// </summary>
         /// <param name="remoteEP">デバイスのEndpoint</param>
         /// <param name="lamp">送信先</param>
-        public FilterUnit GetTriggerFilter(IPEndPoint remoteEP, int lamp) => (FilterUnit)(short)this.Communicate(remoteEP, "TFL", lamp);
+        public FilterUnit GetTriggerFilter(IPEndPoint remoteEP, int lamp) => (FilterUnit)this.Communicate(remoteEP, "TFL", lamp);
 
         /// <summary>
         /// Trigger極性
@@ -627,7 +624,7 @@ namespace BELTEDOR.OPPD_IO
         /// </summary>
         /// <param name="remoteEP">デバイスのEndpoint</param>
         /// <param name="lamp">送信先</param>
-        public FreqUnit GetFrequency(IPEndPoint remoteEP, int lamp) => (FreqUnit)(short)this.Communicate(remoteEP, "PFR", lamp);
+        public FreqUnit GetFrequency(IPEndPoint remoteEP, int lamp) => (FreqUnit)this.Communicate(remoteEP, "PFR", lamp);
 
         /// <summary>
         /// 明るさ絶対値モニタ

@@ -137,7 +137,6 @@ namespace BELTEDOR.OPPD_IO
             }
 
             this.Port.WriteLine(message);
-            return;
         }
 
         /// <summary>
@@ -147,9 +146,7 @@ namespace BELTEDOR.OPPD_IO
         /// <returns>読み込んだデータ</returns>
         protected int Read(bool ignoreChecksum = false)
         {
-            string readString = string.Empty;
-
-            readString = Port.ReadLine();
+            string readString = Port.ReadLine();
 
             if (readString.Length < 8)
             {
@@ -174,7 +171,6 @@ namespace BELTEDOR.OPPD_IO
             int number;
             if (!int.TryParse(numberString, out number))
             {
-                number = -9999;
                 throw new IOException(String.Format("受信文字列を数値に変換できませんでした。\n{0}", numberString));
             }
 

@@ -144,13 +144,13 @@ namespace BELTEDOR.OPPD_IO
                 var mask = this.GetIPv4ToUInt(submask);
 
                 // 論理積でネットワークアドレス生成
-                var S = (ip & mask) + 1;
+                var start = (ip & mask) + 1;
 
                 // ブロードキャストアドレスの生成
-                var T = (~mask & 0xFFFFFFFF) | (ip & mask);
+                var broadcast = (~mask & 0xFFFFFFFF) | (ip & mask);
 
                 // pingの繰り返し回数計算
-                var loopCount = T - S;
+                var loopCount = broadcast - start;
 
                 // 計算異常ならエラー
                 if (loopCount < 0)
@@ -162,7 +162,7 @@ namespace BELTEDOR.OPPD_IO
                 this.SourceIpAddress = ipaddr;
 
                 // ping送信ループ
-                for (var n = S; n < T; n++)
+                for (var n = start; n < broadcast; n++)
                 {
                     this.PingIP(LongToIP(n));
                 }
