@@ -6,8 +6,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
-using MsiPackageState = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState;
-
 namespace BELTEDOR.Oppd30eInstallerUI.ViewModels
 {
     public class InstallerMainWindowViewModel : ViewModelBase
@@ -45,7 +43,7 @@ namespace BELTEDOR.Oppd30eInstallerUI.ViewModels
 
                 if ("Utility" == ea.PackageId)
                 {
-                    if (MsiPackageState.Present == ea.State)
+                    if (PackageState.Present == ea.State)
                     {
                         AlreadyInstalled = true;
                     }
