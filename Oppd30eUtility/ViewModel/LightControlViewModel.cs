@@ -264,11 +264,10 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
 
             if (ex is AggregateException)
             {
-                AggregateException aex = ex as
-AggregateException;
-                foreach (Exception sex in aex.InnerExceptions)
+                AggregateException aex = ex as AggregateException;
+                foreach (Exception inner in aex.InnerExceptions)
                 {
-                    result += sex.Message;
+                    result += inner.Message;
                 }
             }
             else
@@ -733,7 +732,7 @@ AggregateException;
                     PreviewClient(this, null);
                 }
                 Client.Restore(new IPEndPoint(IPAddress.Parse(SelectedIpAddress), OppdUdpClient.OPPDPORT),
-                               ParamIndex.指令入力制御, (ushort)1, true); //スタートコマンド
+                               ParamIndex.指令入力制御, 1, true); //スタートコマンド
                 if (IsSeqTest)
                 {
                     SeqTestNo[0] = 1;
@@ -2437,7 +2436,7 @@ AggregateException;
                 PreviewClient(this, null);
             }
 
-            var data = this.Client.Backup(new IPEndPoint(IPAddress.Parse(SelectedIpAddress), OppdUdpClient.OPPDPORT), new ushort[]{0x4f, 0x50});
+            var data = this.Client.Backup(new IPEndPoint(IPAddress.Parse(SelectedIpAddress), OppdUdpClient.OPPDPORT), new ParamIndex[]{ParamIndex.Software_Version, ParamIndex.Software_SubVersion});
             Current.UnpackFromBytes(data.Data, 2);
 
             DeviceVersion = Current.GetVersion();
@@ -2453,7 +2452,7 @@ AggregateException;
                 PreviewClient(this, null);
             }
 
-            var data = this.Client.Backup(new IPEndPoint(IPAddress.Parse(this.SelectedIpAddress), OppdUdpClient.OPPDPORT), new ushort[]{0x40, 0x4b});
+            var data = this.Client.Backup(new IPEndPoint(IPAddress.Parse(this.SelectedIpAddress), OppdUdpClient.OPPDPORT), new ParamIndex[]{ParamIndex.ランプ1シリーズ, ParamIndex.ランプ2シリーズ});
 
             if(Series == null)
             {
@@ -3096,7 +3095,7 @@ AggregateException;
                 RaisePropertyChanged(() => IsSeqTest);
                 RaisePropertyChanged(() => IsEditable);
                 RaisePropertyChanged(() => CanGetSeriesCommand);
-                RaisePropertyChanged(() => SeqTestVisility);
+                RaisePropertyChanged(() => SeqTestVisibility);
                 RaisePropertyChanged(() => SeqNo11Brush);
                 RaisePropertyChanged(() => SeqNo12Brush);
                 RaisePropertyChanged(() => SeqNo13Brush);
@@ -3255,7 +3254,7 @@ AggregateException;
             get{ return GetSeqLabelBrush(4, SeqTestNo[1]); }
         }
 
-        public Visibility SeqTestVisility
+        public Visibility SeqTestVisibility
         {
             get{
                 if(!IsSeqTest)
@@ -3303,12 +3302,12 @@ AggregateException;
         {
             try
             {
-                var i = (lamp > 0) ? ParamIndex.ランプ2ポラリティ : ParamIndex.ランプ1ポラリティ;
-                var p = (testObj.Lamp[lamp].Polarity);
-                var r = on ? !p : p;
+                var index = (lamp > 0) ? ParamIndex.ランプ2ポラリティ : ParamIndex.ランプ1ポラリティ;
+                var polarity = (testObj.Lamp[lamp].Polarity);
+                var newPolarity = on ? !polarity : polarity;
                 await Task.Run(() =>
                     {
-                        Client.Restore(testIPE, i, (ushort)(r? 1 : 0), false);
+                        Client.Restore(testIPE, index, (ushort)(newPolarity? 1 : 0), false);
                     });
             }
             catch (Exception ex)
@@ -3411,7 +3410,7 @@ AggregateException;
                             ParamIndex.ランプ2ポラリティ
                         };
                         Client.Restore(testIPE, indexes, testObj, false);
-                        Client.Restore(testIPE, ParamIndex.指令入力制御, (ushort)1, false);
+                        Client.Restore(testIPE, ParamIndex.指令入力制御, 1, false);
                     }
                     );
             }
