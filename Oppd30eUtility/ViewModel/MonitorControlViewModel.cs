@@ -247,11 +247,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                         return;
                     }
                     plotBusy = true;
-                    var status = await Task.Run(() =>
-                    {
-                        var get_status = Client.GetStatus(new IPEndPoint(Current.GetIpAddress(), OppdUdpClient.OPPDPORT));
-                        return get_status;
-                    });   
+                    var status = await Task.Run(() => Client.GetStatus(new IPEndPoint(Current.GetIpAddress(), OppdUdpClient.OPPDPORT)));
                     // グラフ・CSV用リスト・ログはUIスレッドで更新する
                     RefreshPlot(status);
                     plotBusy = false;
@@ -448,7 +444,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count < 1) return;
-                (PlotStatusModel.Series[0] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[0] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedControllerTempr);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -464,7 +460,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 1) return;
-                (PlotStatusModel.Series[1] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[1] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp1Tempr);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -479,7 +475,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 2) return;
-                (PlotStatusModel.Series[2] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[2] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp1Volume);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -494,7 +490,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 3) return;
-                (PlotStatusModel.Series[3] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[3] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp1Correct);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -509,7 +505,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 4) return;
-                (PlotStatusModel.Series[4] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[4] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp1Monitor);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -524,7 +520,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 5) return;
-                (PlotStatusModel.Series[5] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[5] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp2Tempr);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -539,7 +535,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 6) return;
-                (PlotStatusModel.Series[6] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[6] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp2Volume);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -554,7 +550,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 7) return;
-                (PlotStatusModel.Series[7] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[7] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp2Correct);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -569,7 +565,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 if (PlotStatusModel.Series.Count <= 8) return;
-                (PlotStatusModel.Series[8] as LineSeries).IsVisible = value == true ? true : false;
+                (PlotStatusModel.Series[8] as LineSeries).IsVisible = value == true;
                 RaisePropertyChanged(() => IsCheckedLamp2Monitor);
                 PlotStatusModel.InvalidatePlot(false);
             }
@@ -578,7 +574,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
         public bool? AlwaysLatestView
         {
             get { return Settings.Default.AlwaysLatestView; }
-            set { Settings.Default.AlwaysLatestView = value == true ? true : false; RaisePropertyChanged(() => AlwaysLatestView); }
+            set { Settings.Default.AlwaysLatestView = value == true; RaisePropertyChanged(() => AlwaysLatestView); }
         }
 
         private OppdStatus _LatestPlot;
@@ -944,7 +940,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             get { return Settings.Default.IsSaveCsv; }
             set
             {
-                Settings.Default.IsSaveCsv = value == true ? true : false;
+                Settings.Default.IsSaveCsv = value == true;
                 RaisePropertyChanged(() => IsSaveCsv);
             }
         }
