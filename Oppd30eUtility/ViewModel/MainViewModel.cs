@@ -291,28 +291,7 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     {
                         Addresses[i].IsConnected = false;
                     }
-                    if (AllAddresses == null)
-                    {
-                        AllAddresses = Addresses;
-                    }
-                    else
-                    {
-                        foreach (var addr in Addresses)
-                        {
-                            if (AllAddresses.Exists(m => { return (m.MacAddress == addr.MacAddress); }))
-                            {
-                                int index = AllAddresses.FindIndex(m => { return (m.MacAddress == addr.MacAddress); });
-                                if (index >= 0 && index < AllAddresses.Count)
-                                {
-                                    AllAddresses[index] = addr;
-                                }
-                            }
-                            else
-                            {
-                                AllAddresses.Add(addr);
-                            }
-                        }
-                    }
+                    MergeAddresses();
                 }
 
                 if (!Directory.Exists(GetUserDirectory()))
@@ -325,6 +304,36 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+            }
+        }
+
+        /// <summary>
+        /// 検索結果を保存用リストに入れる（MACアドレスが同じものは置き換え、ほかは追加）
+        /// </summary>
+        private void MergeAddresses()
+        {
+            if (AllAddresses == null)
+            {
+                // 別のリストにする（同じリストだと次の置き換えでforeach中のリストが変わる）
+                AllAddresses = new List<OppdClass>(Addresses);
+            }
+            else
+            {
+                foreach (var addr in Addresses)
+                {
+                    if (AllAddresses.Exists(m => { return (m.MacAddress == addr.MacAddress); }))
+                    {
+                        int index = AllAddresses.FindIndex(m => { return (m.MacAddress == addr.MacAddress); });
+                        if (index >= 0 && index < AllAddresses.Count)
+                        {
+                            AllAddresses[index] = addr;
+                        }
+                    }
+                    else
+                    {
+                        AllAddresses.Add(addr);
+                    }
+                }
             }
         }
 
@@ -365,10 +374,10 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             dlg.FileName = "parameters.xml";
             if (dlg.ShowDialog() == true)
             {
-                // 検索結果も保存する（終了時と同じく、MACアドレスが同じものは置き換え、ほかは追加）
+                // 検索結果も保存する（終了時と同じ）
                 if (Addresses != null)
                 {
-                    AllAddresses = (AllAddresses ?? new List<OppdClass>()).Select(m => Addresses.Find(a => a.MacAddress == m.MacAddress) ?? m).Union(Addresses).ToList();
+                    MergeAddresses();
                 }
                 WriteConfigList(dlg.FileName);
             }
