@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using BELTEDOR.OPPD_IO;
 using Xunit;
@@ -149,7 +152,7 @@ namespace BELTEDOR.OPPD_IO.Tests
         }
 
         [Fact]
-        public void NetworkSettingsReachTheControllerAndARefusalIsRaised()
+        public async Task NetworkSettingsReachTheControllerAndARefusalIsRaised()
         {
             using (var client = TestNet.NewClient())
             {
@@ -159,7 +162,24 @@ namespace BELTEDOR.OPPD_IO.Tests
                 var ex = Assert.Throws<ApplicationException>(() =>
                     client.SetNetwork(Device, Device.Address, IPAddress.Any, IPAddress.Any, false));
                 Assert.Contains("ネットワーク", ex.Message);
+
+                // a second setup while the first waits for its reply: TCP is on again after both
+                client.LocalIP = IPAddress.Loopback;
+                client.SetTimeout(1000);
+                var slow = TestNet.Responder(request => { Thread.Sleep(400); return TestNet.Reply(request, 0, 0); });
+                var first = Task.Run(() => client.SetNetwork(slow, Device.Address, IPAddress.Parse("255.255.255.0"), IPAddress.Any, false));
+                Thread.Sleep(100);
+                client.SetNetwork(TestNet.Responder(request => TestNet.Reply(request, 0, 0)), Device.Address, IPAddress.Parse("255.255.255.0"), IPAddress.Any, false);
+                await first;
+                Assert.True(client.TcpIp);
             }
+        }
+
+        [Fact]
+        public void AddressStringGivesFourBytesOrIsRefused()
+        {
+            Assert.Equal(new byte[] { 10, 0, 0, 5 }, OppdUdpClient.AddressStringToBytes("10.0.0.5"));
+            Assert.Throws<ArgumentException>(() => OppdUdpClient.AddressStringToBytes("10.0.0.256"));
         }
 
         [Fact]
@@ -205,6 +225,45 @@ namespace BELTEDOR.OPPD_IO.Tests
                 client.LocalIP = IPAddress.Loopback;
                 var ex = Assert.Throws<Exception>(() => client.GetStatus(TestNet.Responder(null)));
                 Assert.Contains("応答時間内に応答がありませんでした", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void RefusedTcpConnectionRaisesItsSocketErrorAndTheNextConnects()
+        {
+            using (var client = TestNet.NewClient())
+            {
+                client.TcpIp = true;
+                // the controller listens for TCP on the OPPD port only; the next connection still works
+                var ex = Assert.Throws<SocketException>(() => client.GetStatus(TestNet.Device(OppdUdpClient.OPPFPORT)));
+                Assert.Equal(SocketError.ConnectionRefused, ex.SocketErrorCode);
+                Assert.Equal(4, client.GetStatus(Device).SoftVersion);
+            }
+        }
+
+        [Fact]
+        public void TcpReplyInTwoPiecesIsReadWhole()
+        {
+            using (var client = TestNet.NewClient())
+            {
+                client.TcpIp = true;
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                Task.Run(() =>
+                {
+                    using (var peer = listener.AcceptTcpClient())
+                    {
+                        var stream = peer.GetStream();
+                        var request = new byte[64];
+                        stream.Read(request, 0, request.Length);
+                        var reply = TestNet.Reply(request, 0, 0, (byte)'H', (byte)'1');
+                        stream.Write(reply, 0, 4);
+                        Thread.Sleep(100);
+                        stream.Write(reply, 4, reply.Length - 4);
+                    }
+                    listener.Stop();
+                });
+                Assert.Equal("H1", client.GetHostName((IPEndPoint)listener.LocalEndpoint));
             }
         }
 

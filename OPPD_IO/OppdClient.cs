@@ -218,22 +218,26 @@ namespace BELTEDOR.OPPD_IO
 
         public void SetNetwork(IPEndPoint remoteEP, IPAddress ip, IPAddress sn, IPAddress gw, bool dhcp)
         {
-            var restore = this.TcpIp;
-            try
+            // 通信方式の切り替え中に他の通信が割り込まないようにロックする
+            lock (thisLock)
             {
-                this.TcpIp = false;
-                var sendBuffer = new byte[13];
-                sendBuffer[0] = Convert.ToByte(dhcp);
-                System.Buffer.BlockCopy(ip.GetAddressBytes(), 0, sendBuffer, 1, 4);
-                System.Buffer.BlockCopy(sn.GetAddressBytes(), 0, sendBuffer, 5, 4);
-                System.Buffer.BlockCopy(gw.GetAddressBytes(), 0, sendBuffer, 9, 4);
-                var recv = this.Transceive(remoteEP, (ushort)CommandFrame.NETC, sendBuffer);
-                this.CheckRecvLength(recv.Data, 2);
-                var status = this.CheckStatus(recv.Data);
-                if (status == 2)
-                    throw new ApplicationException(BELTEDOR.OPPD_IO.Properties.Resources.FailedNetwork);
+                var restore = this.TcpIp;
+                try
+                {
+                    this.TcpIp = false;
+                    var sendBuffer = new byte[13];
+                    sendBuffer[0] = Convert.ToByte(dhcp);
+                    System.Buffer.BlockCopy(ip.GetAddressBytes(), 0, sendBuffer, 1, 4);
+                    System.Buffer.BlockCopy(sn.GetAddressBytes(), 0, sendBuffer, 5, 4);
+                    System.Buffer.BlockCopy(gw.GetAddressBytes(), 0, sendBuffer, 9, 4);
+                    var recv = this.Transceive(remoteEP, (ushort)CommandFrame.NETC, sendBuffer);
+                    this.CheckRecvLength(recv.Data, 2);
+                    var status = this.CheckStatus(recv.Data);
+                    if (status == 2)
+                        throw new ApplicationException(BELTEDOR.OPPD_IO.Properties.Resources.FailedNetwork);
+                }
+                finally { this.TcpIp = restore; }
             }
-            finally { this.TcpIp = restore; }
         }
 
         public OppdResponse[] Backup(IPEndPoint[] remoteEPs, ushort[] indexes, bool save = true)

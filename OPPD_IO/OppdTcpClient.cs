@@ -23,11 +23,8 @@ namespace BELTEDOR.OPPD_IO
 
         public void Dispose()
         {
-            if (Client.Connected)
-            {
-                Client.Close();
-                ConnectedEP = null;
-            }
+            Client.Close();
+            ConnectedEP = null;
         }
         
         private void Connect(IPEndPoint remoteEP)
@@ -49,7 +46,14 @@ namespace BELTEDOR.OPPD_IO
                 Client = new TcpClient();
                 throw new TimeoutException();
             }
-            
+
+            // 接続に失敗した場合は作り直して、その例外をそのまま投げる
+            if (task.IsFaulted)
+            {
+                Client.Close();
+                Client = new TcpClient();
+            }
+            task.GetAwaiter().GetResult();
         }
 
         public OppdResponse TransceiveTo(IPEndPoint remoteEP, byte[] buffer)
@@ -83,6 +87,15 @@ namespace BELTEDOR.OPPD_IO
                 ns.Write(sendBuffer, 0, sendBuffer.Length);
 
                 int bytes = ns.Read(RecvBuffer, 0, RecvBuffer.Length);
+
+                // 応答が分割されて届く場合は、ヘッダーの長さ分が揃うまで読む
+                while (bytes < 6 || bytes < ((RecvBuffer[4] << 8) | RecvBuffer[5]) + 6)
+                {
+                    int read = ns.Read(RecvBuffer, bytes, RecvBuffer.Length - bytes);
+                    if (read == 0)
+                        break;
+                    bytes += read;
+                }
                 byte[] buf = new byte[bytes];
                 Buffer.BlockCopy(RecvBuffer, 0, buf, 0, bytes);
 

@@ -96,11 +96,12 @@ namespace BELTEDOR.OPPD_IO
             }
 
             localEP = new IPEndPoint(localIP, 0);
-            Client = new UdpClient(localEP);
+            Client = new UdpClient(localEP.AddressFamily);
             Client.Client.SetSocketOption(
                 SocketOptionLevel.Socket, SocketOptionName.ExclusiveAddressUse, false);
             Client.Client.SetSocketOption(
                 SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            Client.Client.Bind(localEP);
         }
 
         protected void SocketClose()
@@ -391,6 +392,8 @@ namespace BELTEDOR.OPPD_IO
                     if (Byte.TryParse(g.Value, out temp))
                         result.Add(temp);
                 }
+            if (result.Count != 4)
+                throw new ArgumentException(Resources.BadAddressString);
             return result.ToArray();
         }
 

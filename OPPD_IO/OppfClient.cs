@@ -282,9 +282,9 @@ namespace BELTEDOR.OPPD_IO
         {
             CheckArgLamp(lamp);
 
-            try
+            lock (thisLock)
             {
-                lock (thisLock)
+                try
                 {
                     IsBusy = true;
                     IsBusyChanged?.Invoke(this, new EventArgs());
@@ -304,11 +304,11 @@ namespace BELTEDOR.OPPD_IO
                             return this.NetworkCommand(remoteEP, command, lamp, read, value, ignore);
                     }
                 }
-            }
-            finally
-            {
-                IsBusy = false;
-                IsBusyChanged?.Invoke(this, new EventArgs());
+                finally
+                {
+                    IsBusy = false;
+                    IsBusyChanged?.Invoke(this, new EventArgs());
+                }
             }
         }
 

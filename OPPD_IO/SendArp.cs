@@ -169,16 +169,20 @@ namespace BELTEDOR.OPPD_IO
 
                 this.countdownEvent.Wait(2000);
 
-                for (int i = offset; i < this.PinggedList.Count; i++)
+                // 待ち時間後に届く応答と同時にリストを触らないようにロックする
+                lock (this.SyncObject)
                 {
-                    if (this.PinggedList[i].MacAddress == "000000000000")
+                    for (int i = offset; i < this.PinggedList.Count; i++)
                     {
-                        this.PinggedList[i].MacAddress = GetDestinationMacAddress(this.PinggedList[i].GetIpAddress(), this.SourceIpAddress);
-                        this.PinggedList[i].IsConnected = true;
+                        if (this.PinggedList[i].MacAddress == "000000000000")
+                        {
+                            this.PinggedList[i].MacAddress = GetDestinationMacAddress(this.PinggedList[i].GetIpAddress(), this.SourceIpAddress);
+                            this.PinggedList[i].IsConnected = true;
+                        }
                     }
-                }
 
-                offset = this.PinggedList.Count;
+                    offset = this.PinggedList.Count;
+                }
             }
         }
 
@@ -192,20 +196,23 @@ namespace BELTEDOR.OPPD_IO
             this.PingIP(addr);
             this.countdownEvent.Wait(2000);
 
-            for (int i = 0; i < this.PinggedList.Count; i++)
+            lock (this.SyncObject)
             {
-                foreach (var addrs in GetLocalIpAddress())
+                for (int i = 0; i < this.PinggedList.Count; i++)
                 {
-                    // 対象と同じネットワークに属するローカルIPアドレスからARPを送信
-                    var mask = this.GetIPv4ToUInt(GetSubnetMask(addrs));
-                    if ((this.GetIPv4ToUInt(addrs) & mask) != (this.GetIPv4ToUInt(this.PinggedList[i].GetIpAddress()) & mask))
+                    foreach (var addrs in GetLocalIpAddress())
                     {
-                        continue;
-                    }
+                        // 対象と同じネットワークに属するローカルIPアドレスからARPを送信
+                        var mask = this.GetIPv4ToUInt(GetSubnetMask(addrs));
+                        if ((this.GetIPv4ToUInt(addrs) & mask) != (this.GetIPv4ToUInt(this.PinggedList[i].GetIpAddress()) & mask))
+                        {
+                            continue;
+                        }
 
-                    this.PinggedList[i].MacAddress = GetDestinationMacAddress(this.PinggedList[i].GetIpAddress(), addrs);
-                    this.PinggedList[i].IsConnected = true;
-                    break;
+                        this.PinggedList[i].MacAddress = GetDestinationMacAddress(this.PinggedList[i].GetIpAddress(), addrs);
+                        this.PinggedList[i].IsConnected = true;
+                        break;
+                    }
                 }
             }
         }
@@ -307,6 +314,11 @@ namespace BELTEDOR.OPPD_IO
                 // 送信した時点のカウンタに通知（後から届いた応答が次回のカウンタを減らさないように）
                 ((CountdownEvent)e.UserState).Signal();
             }
+
+            // 送信ごとに作ったPingを解放する
+            var pingSender = (System.Net.NetworkInformation.Ping)sender;
+            pingSender.PingCompleted -= PingCompletedCallback;
+            pingSender.Dispose();
         }
 
         /// <summary>
