@@ -219,6 +219,8 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
             set
             {
                 _Current = value;
+                // 編集の有無は読み書きした端末の写しとだけ比べる
+                CurrentMirror = null;
                 RaisePropertyChangedAll();
             }
         }
@@ -325,9 +327,10 @@ namespace BELTEDOR.Oppd30eUtility.ViewModel
                     BackupCommandExec();
                 });
             }
-            catch(Exception)
+            catch(Exception ex)
             {
                 Current.IsConnected = false;
+                MessengerInstance.Send<NotificationMessage>(new NotificationMessage(this, ex, GetExceptionMessage(ex)));
             }
             finally
             {
