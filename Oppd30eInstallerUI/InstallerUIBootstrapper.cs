@@ -36,8 +36,8 @@ namespace BELTEDOR.Oppd30eInstallerUI
             }
             catch (Exception ex)
             {
-                Engine.Log(LogLevel.Verbose, ex.Message);
-                Engine.Quit(0);
+                Engine.Log(LogLevel.Error, ex.Message);
+                Engine.Quit(ex.HResult);
                 return;
             }
 

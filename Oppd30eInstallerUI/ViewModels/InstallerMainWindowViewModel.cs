@@ -240,6 +240,7 @@ namespace BELTEDOR.Oppd30eInstallerUI.ViewModels
             {
                 _AlreadyInstalled = value;
                 RaisePropertyChanged(() => AlreadyInstalled);
+                RaisePropertyChanged(() => InstallText);
                 RaisePropertyChanged(() => IsEnabledUninstall);
             }
         }
